@@ -1,0 +1,108 @@
+using System.Net;
+using System.Xml;
+
+// Speaks HTTP to the site that tests/run serves at 127.0.0.1:8080, as a browser would.
+public class EngineTests
+{
+    static readonly Uri Site = new Uri("http://127.0.0.1:8080/");
+
+    // A new client is a new browser, and so a new session.
+    static HttpClient Browser(CookieContainer cookies = null) =>
+        new HttpClient(new HttpClientHandler { CookieContainer = cookies ?? new CookieContainer() }) { BaseAddress = Site };
+
+    static XmlDocument Xml(HttpResponseMessage response)
+    {
+        var doc = new XmlDocument();
+        doc.LoadXml(response.Content.ReadAsStringAsync().Result);
+        return doc;
+    }
+
+    static XmlDocument Get(string query, HttpClient browser = null) =>
+        Xml((browser ?? Browser()).GetAsync("Engine.aspx" + query).Result);
+
+    static string Text(XmlDocument doc, string xpath) => doc.SelectSingleNode(xpath)?.InnerXml;
+
+    [Fact]
+    public void DefaultPageIsIndexUntilTheSessionAsksForAnother()
+    {
+        var browser = Browser();
+        Assert.Equal("Hello from index.xml", Text(Get("", browser), "/resultset/command[@name='index']//cell"));
+        Get("?page=commands", browser);
+        Assert.NotNull(Get("", browser).SelectSingleNode("/resultset/command[@name='empty']"));
+    }
+
+    [Fact]
+    public void NamedPageRunsItsQueryFileAndAMissingOneIsAnError()
+    {
+        Assert.Equal(4, Get("?page=commands").SelectNodes("/resultset/command").Count);
+        Assert.StartsWith("\nCan not load nosuch.xml", Text(Get("?page=nosuch"), "/error"));
+    }
+
+    [Fact]
+    public void BindingTakesEachVariableFromTheFirstSourceInEngineOrder()
+    {
+        var cookies = new CookieContainer();
+        var browser = Browser(cookies);
+        string Title(string query, string form = null) => Text(Xml(form == null
+            ? browser.GetAsync("Engine.aspx?page=vars" + query).Result
+            : browser.PostAsync("Engine.aspx?page=vars" + query, new FormUrlEncodedContent(new Dictionary<string, string> { ["title"] = form })).Result),
+            "//statement[@name='title']//cell");
+
+        Assert.Equal("xmlbysql", Title(""));            // Web.config's appSettings
+        Assert.Equal("one", Title("&title=one"));       // GET over appSettings
+        Assert.Equal("one", Title(""));                 // the session keeps it, over appSettings
+        cookies.Add(Site, new Cookie("title", "two"));
+        Assert.Equal("two", Title(""));                 // cookie over session
+        Assert.Equal("three", Title("", "three"));      // POST over cookie
+        Assert.Equal("four", Title("&title=four", "three")); // GET over POST
+    }
+
+    [Fact]
+    public void BindingThatCannotLoadIsAnError()
+    {
+        Assert.NotNull(Get("?page=badbinding").SelectSingleNode("/resultset/error"));
+    }
+
+    [Fact]
+    public void StyleAloneIsAStylesheetInstruction()
+    {
+        var pi = Get("?page=style").SelectSingleNode("processing-instruction('xml-stylesheet')");
+        Assert.Equal("type=\"text/xsl\" href=\"count.xslt\"", pi.Value.Trim());
+    }
+
+    [Fact]
+    public void ServerStyleAnswersTheTransformWithItsMime()
+    {
+        var response = Browser().GetAsync("Engine.aspx?page=serverstyle").Result;
+        Assert.Equal("text/plain", response.Content.Headers.ContentType.MediaType);
+        Assert.Equal("commands: 1", response.Content.ReadAsStringAsync().Result);
+    }
+
+    [Fact]
+    public void EmptyEchoesTheStatement()
+    {
+        Assert.Equal("text and <b>markup</b>", Text(Get("?page=commands"), "//command[@name='empty']//cell"));
+    }
+
+    [Fact]
+    public void FolderListsMatchingFilesWithSizes()
+    {
+        var rows = Get("?page=commands").SelectNodes("//command[@name='folder']//row");
+        Assert.Single(rows);
+        Assert.Equal("hello.html", rows[0].SelectSingleNode("cell[@name='file name']").InnerText);
+        Assert.Equal("13", rows[0].SelectSingleNode("cell[@name='file size']").InnerText);
+    }
+
+    [Fact]
+    public void DirListsMatchingSubfolders()
+    {
+        var cells = Get("?page=commands").SelectNodes("//command[@name='dir']//cell");
+        Assert.Equal(new[] { "bin" }, cells.Cast<XmlNode>().Select(c => c.InnerText));
+    }
+
+    [Fact]
+    public void UnknownTypeIsAnErrorInItsCommand()
+    {
+        Assert.Equal("unknown type: nosuch", Text(Get("?page=commands"), "//command[@name='unknown']/error"));
+    }
+}

@@ -1,0 +1,12 @@
+<?xml version="1.0" ?>
+<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
+	<xsl:param name="title" />
+	<xsl:template match="/">
+		<commands>
+			<command name="vars">
+				<connection type="empty" />
+				<statement name="title"><xsl:value-of select="$title" /></statement>
+			</command>
+		</commands>
+	</xsl:template>
+</xsl:stylesheet>
