@@ -105,4 +105,33 @@ public class EngineTests
     {
         Assert.Equal("unknown type: nosuch", Text(Get("?page=commands"), "//command[@name='unknown']/error"));
     }
+
+    // A statement's columns and rows, as "id,name|1,apple|2,pear".
+    static string Table(XmlNode statement) => string.Join("|",
+        statement.SelectNodes("columns|records/row").Cast<XmlNode>().Select(r => string.Join(",",
+            r.ChildNodes.Cast<XmlNode>().Select(c => r.Name == "columns" ? c.Attributes["name"].Value : c.InnerText))));
+
+    [Fact]
+    public void OdbcGivesTheTablesRows()
+    {
+        Assert.Equal("id,name|1,apple|2,pear", Table(Get("?page=db").SelectSingleNode("//command[@name='odbc']/statement[@name='rows']")));
+    }
+
+    [Fact]
+    public void OledbGivesTheTablesRowsThroughOdbc()
+    {
+        Assert.Equal("id,name|1,apple|2,pear", Table(Get("?page=db").SelectSingleNode("//command[@name='oledb']/statement[@name='rows']")));
+    }
+
+    [Fact]
+    public void OdbcEscapesResultSetsAndErrors()
+    {
+        var odbc = Get("?page=db").SelectSingleNode("//command[@name='odbc']");
+        Assert.Equal("&lt;b&gt;red&lt;/b&gt;", Text(odbc.OwnerDocument, "//statement[@name='escaped']//cell"));
+        Assert.Equal("<b>red</b>", Text(odbc.OwnerDocument, "//statement[@name='unsafe']//cell"));
+        Assert.Equal(new[] { "one|1", "two|2" }, odbc.SelectNodes("statement[@name='two']").Cast<XmlNode>().Select(Table));
+        Assert.NotNull(odbc.SelectSingleNode("statement[@name='failing']/error"));
+        Assert.Equal("three|3", Table(odbc.SelectSingleNode("statement[@name='after']")));
+        Assert.Contains("nosuch", Text(odbc.OwnerDocument, "//command[@name='closed']/error"));
+    }
 }
