@@ -134,4 +134,33 @@ public class EngineTests
         Assert.Equal("three|3", Table(odbc.SelectSingleNode("statement[@name='after']")));
         Assert.Contains("nosuch", Text(odbc.OwnerDocument, "//command[@name='closed']/error"));
     }
+
+    [Fact]
+    public void WebFetchesEachUrlEscapedOrAsXml()
+    {
+        var web = Get("?page=web").SelectSingleNode("//command[@name='web']");
+        Assert.Equal("&lt;p&gt;hello&lt;/p&gt;\n", web.SelectSingleNode("statement[@name='escaped']//cell").InnerXml);
+        Assert.Equal("<p>hello</p>", web.SelectSingleNode("statement[@name='unsafe']//cell").InnerXml);
+        Assert.NotNull(web.SelectSingleNode("statement[@name='closed']/error"));
+    }
+
+    [Fact]
+    public void MailSendsEachStatementThroughTheSmtpServer()
+    {
+        var mail = Get("?page=mail").SelectSingleNode("//command[@name='mail']");
+        Assert.Equal("ok", mail.SelectSingleNode("statement[@name='plain']//cell").InnerText);
+        Assert.Equal("ok", mail.SelectSingleNode("statement[@name='html']//cell").InnerText);
+        Assert.NotNull(mail.SelectSingleNode("statement[@name='nobody']/error"));
+
+        var received = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("MAILDIR"), "new")).Select(File.ReadAllText).ToList();
+        string Arrived(string subject) => received.Single(m => m.Contains("Subject: " + subject + "\n"));
+        foreach (var (subject, type, body) in new[] { ("Plain", "text/plain", "Hello, user"), ("Html", "text/html", "<p>Hello, <b>user</b></p>") })
+        {
+            var m = Arrived(subject);
+            Assert.Contains("From: <site@example.com>\n", m);
+            Assert.Contains("To: <user@example.com>\n", m);
+            Assert.Contains("Content-Type: " + type + ";", m);
+            Assert.EndsWith("\n\n" + body, m.TrimEnd());
+        }
+    }
 }
