@@ -76,7 +76,7 @@ namespace xmlbysql
 				if(ok)execute(commands);
 			}else{
 				content  = "<?xml version=\"1.0\" ?><error>\n";
-				content += "Can not load "+pageID+".xml\n";
+				content += "Can not load "+safeString(pageID)+".xml\n";
 				content += "<message>\n"+safeString(cantLoad)+"\n</message>";
 				content += "</error>";
 				Response.Write(content);
@@ -101,10 +101,9 @@ namespace xmlbysql
 			}
 		}
 		private void insertGetVariables(){
-			// If GET values has special characters they arrive encoded by this 
-			// server. Decoding...		
+			// GET values arrive decoded by this server
 			foreach(string k in Request.QueryString){
-				insertVariable(k, HttpUtility.UrlDecode(Request.QueryString[k]));
+				insertVariable(k, Request.QueryString[k]);
 			}
 		}
 		private void insertPostVariables(){
@@ -132,11 +131,11 @@ namespace xmlbysql
 			}
 		}
 		private void createVariables(){
+			insertGlobalVariables();
 			insertGetVariables();
 			insertPostVariables();
 			insertCookieVariables();
 			insertSessionVariables();
-			insertGlobalVariables();
 			checkPageName();
 			insertVariable("page", pageID);
 		}
@@ -304,6 +303,7 @@ namespace xmlbysql
 					mail.To = stmt[i].Attributes["to"].Value;
 					mail.Subject = stmt[i].Attributes["subject"].Value;
 
+					mailType = "";
 					try{
 						mailType = stmt[i].Attributes["type"].Value;
 					}catch{}
@@ -322,7 +322,7 @@ namespace xmlbysql
 						if(safe=="yes")
 							mail.Body = unsafeString(stmt[i].InnerXml);
 						else
-							mail.Body = safeString(stmt[i].InnerText);
+							mail.Body = mailType=="html" ? safeString(stmt[i].InnerText) : stmt[i].InnerText;
 
 						System.Web.Mail.SmtpMail.Send(mail);
 							
@@ -354,7 +354,7 @@ namespace xmlbysql
 			string safe="";
 			OdbcConnection conn;
 			OdbcCommand odbcCommand;
-			OdbcDataReader odbcReader;
+			OdbcDataReader odbcReader = null;
 			XmlNodeList stmt=cmd.SelectNodes("statement");
 
 			c+="\n<command name=\""+cmd.Attributes["name"].Value+"\">";
@@ -410,6 +410,7 @@ namespace xmlbysql
 						odbcCommand.Dispose();
 						c2+=c3;
 					}catch(Exception ex){
+						if(odbcReader!=null)odbcReader.Close();
 						c2+="\n<statement name=\""+stmt[i].Attributes["name"].Value+"\">";
 						c2+="\n<error>"+safeString(ex.Message)+"</error>";
 					}
@@ -435,7 +436,7 @@ namespace xmlbysql
 			// Select type="oledb"->connection /*, query */
 			OleDbConnection conn;
 			OleDbCommand oleCommand;
-			OleDbDataReader oleReader;
+			OleDbDataReader oleReader = null;
 			XmlNodeList stmt=cmd.SelectNodes("statement");
 
 			c+="\n<command name=\""+cmd.Attributes["name"].Value+"\">";
@@ -491,6 +492,7 @@ namespace xmlbysql
 						oleCommand.Dispose();
 						c2+=c3;
 					}catch(Exception ex){
+						if(oleReader!=null)oleReader.Close();
 						c2+="\n<statement name=\""+stmt[i].Attributes["name"].Value+"\">";
 						c2+="\n<error>"+safeString(ex.Message)+"</error>";
 					}
@@ -531,7 +533,7 @@ namespace xmlbysql
 						c3+="\n<records>";
 						foreach(FileInfo f in fi){
 							c3+="\n<row>";
-							c3+="<cell name=\"file name\">"+f.Name+"</cell>";
+							c3+="<cell name=\"file name\">"+safeString(f.Name)+"</cell>";
 							c3+="<cell name=\"file size\">"+f.Length.ToString()+"</cell>";
 							c3+="\n</row>";
 						}
@@ -575,7 +577,7 @@ namespace xmlbysql
 						c3+="\n</columns><records>";
 						foreach(DirectoryInfo f in di){
 							c3+="\n<row>";
-							c3+="<cell name=\"folder name\">"+f.Name+"</cell>";
+							c3+="<cell name=\"folder name\">"+safeString(f.Name)+"</cell>";
 							c3+="\n</row>";
 						}
 						c3+="\n</records>";
@@ -602,7 +604,7 @@ namespace xmlbysql
 			string safe="";
 			string response;
 			WebRequest myReq;
-			WebResponse myRes;
+			WebResponse myRes = null;
 			StreamReader strReader;
 
 			XmlNodeList stmt=cmd.SelectNodes("statement");
@@ -642,6 +644,7 @@ namespace xmlbysql
 						response+="\n</records>";
 						c2+=response;
 					}catch(Exception ex){
+						if(myRes!=null)myRes.Close();
 						c2+="\n<error>"+safeString(ex.Message)+"</error>";
 					}
 					c2+="\n</statement>";

@@ -36,6 +36,7 @@ public class EngineTests
     {
         Assert.Equal(4, Get("?page=commands").SelectNodes("/resultset/command").Count);
         Assert.StartsWith("\nCan not load nosuch.xml", Text(Get("?page=nosuch"), "/error"));
+        Assert.StartsWith("\nCan not load R&D.xml", Get("?page=R%26D").SelectSingleNode("/error").InnerText);
     }
 
     [Fact]
@@ -43,18 +44,18 @@ public class EngineTests
     {
         var cookies = new CookieContainer();
         var browser = Browser(cookies);
-        string Title(string query, string form = null) => Text(Xml(form == null
+        XmlDocument Vars(string query, string form = null) => Xml(form == null
             ? browser.GetAsync("Engine.aspx?page=vars" + query).Result
-            : browser.PostAsync("Engine.aspx?page=vars" + query, new FormUrlEncodedContent(new Dictionary<string, string> { ["title"] = form })).Result),
-            "//statement[@name='title']//cell");
+            : browser.PostAsync("Engine.aspx?page=vars" + query, new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = form })).Result);
+        string Name(string query, string form = null) => Text(Vars(query, form), "//statement[@name='name']//cell");
 
-        Assert.Equal("xmlbysql", Title(""));            // Web.config's appSettings
-        Assert.Equal("one", Title("&title=one"));       // GET over appSettings
-        Assert.Equal("one", Title(""));                 // the session keeps it, over appSettings
-        cookies.Add(Site, new Cookie("title", "two"));
-        Assert.Equal("two", Title(""));                 // cookie over session
-        Assert.Equal("three", Title("", "three"));      // POST over cookie
-        Assert.Equal("four", Title("&title=four", "three")); // GET over POST
+        Assert.Equal("xmlbysql", Text(Vars("&title=one"), "//statement[@name='title']//cell")); // appSettings over GET
+        Assert.Equal("one", Name("&name=one"));         // GET
+        Assert.Equal("one", Name(""));                  // the session keeps it
+        cookies.Add(Site, new Cookie("name", "two"));
+        Assert.Equal("two", Name(""));                  // cookie over session
+        Assert.Equal("three", Name("", "three"));       // POST over cookie
+        Assert.Equal("four", Name("&name=four", "three")); // GET over POST
     }
 
     [Fact]
@@ -154,7 +155,7 @@ public class EngineTests
 
         var received = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("MAILDIR"), "new")).Select(File.ReadAllText).ToList();
         string Arrived(string subject) => received.Single(m => m.Contains("Subject: " + subject + "\n"));
-        foreach (var (subject, type, body) in new[] { ("Plain", "text/plain", "Hello, user"), ("Html", "text/html", "<p>Hello, <b>user</b></p>") })
+        foreach (var (subject, type, body) in new[] { ("Plain", "text/plain", "Hello, Tom & Jerry"), ("Html", "text/html", "<p>Hello, <b>user</b></p>") })
         {
             var m = Arrived(subject);
             Assert.Contains("From: <site@example.com>\n", m);
