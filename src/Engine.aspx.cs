@@ -373,7 +373,7 @@ namespace xmlbysql
 						odbcCommand = new OdbcCommand (nativeString(stmt[i].InnerText), conn);
 						odbcReader = odbcCommand.ExecuteReader ();
 
-						int row;
+						int column;
 						bool b=true;
 
 						while (b)
@@ -384,20 +384,20 @@ namespace xmlbysql
 							}catch{}
 							c3+="\n<statement name=\""+stmt[i].Attributes["name"].Value+"\">";
 							c3+="\n<columns>";
-							for (row = 0; row < odbcReader.FieldCount; ++row) c3+="<column name=\""+odbcReader.GetName (row)+"\"/>";
+							for (column = 0; column < odbcReader.FieldCount; ++column) c3+="<column name=\""+odbcReader.GetName (column)+"\"/>";
 							c3+="\n</columns>";
 							c3+="\n<records>";
 							// for each row
 							while (odbcReader.Read ())
 							{
 								c3+="\n<row>";
-								for (row = 0; row < odbcReader.FieldCount; ++row)
+								for (column = 0; column < odbcReader.FieldCount; ++column)
 								{
-									c3+="<cell name=\""+odbcReader.GetName (row)+"\">";
+									c3+="<cell name=\""+odbcReader.GetName (column)+"\">";
 									if(safe=="yes")
-										c3+=unsafeString (odbcReader.GetValue (row).ToString ());
+										c3+=unsafeString (odbcReader.GetValue (column).ToString ());
 									else
-										c3+=safeString (odbcReader.GetValue (row).ToString ());
+										c3+=safeString (odbcReader.GetValue (column).ToString ());
 									c3+="</cell>";
 								}
 								c3+="\n</row>";
@@ -455,7 +455,7 @@ namespace xmlbysql
 						oleCommand = new OleDbCommand (nativeString(stmt[i].InnerText), conn);
 						oleReader = oleCommand.ExecuteReader ();
 
-						int row;
+						int column;
 						bool b=true;
 
 						while (b)
@@ -466,20 +466,20 @@ namespace xmlbysql
 							}catch{}
 							c3+="\n<statement name=\""+stmt[i].Attributes["name"].Value+"\">";
 							c3+="\n<columns>";
-							for (row = 0; row < oleReader.FieldCount; ++row) c3+="<column name=\""+oleReader.GetName (row)+"\"/>";
+							for (column = 0; column < oleReader.FieldCount; ++column) c3+="<column name=\""+oleReader.GetName (column)+"\"/>";
 							c3+="\n</columns>";
 							c3+="\n<records>";
 							// for each row
 							while (oleReader.Read ())
 							{
 								c3+="\n<row>";
-								for (row = 0; row < oleReader.FieldCount; ++row)
+								for (column = 0; column < oleReader.FieldCount; ++column)
 								{
-									c3+="<cell name=\""+oleReader.GetName (row)+"\">";
+									c3+="<cell name=\""+oleReader.GetName (column)+"\">";
 									if(safe=="yes")
-										c3+=unsafeString (oleReader.GetValue (row).ToString ());
+										c3+=unsafeString (oleReader.GetValue (column).ToString ());
 									else
-										c3+=safeString (oleReader.GetValue (row).ToString ());
+										c3+=safeString (oleReader.GetValue (column).ToString ());
 									c3+="</cell>";
 								}
 								c3+="\n</row>";
