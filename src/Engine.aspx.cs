@@ -20,10 +20,8 @@ namespace xmlbysql
 	{
 		private XmlDocument query    = new XmlDocument();
 		private XmlDocument commands = new XmlDocument();
-		private XmlNode     node;
 		private NameValueCollection parameters = new NameValueCollection();
 
-		private string binding  = string.Empty;
 		private string pageID   = string.Empty;
 		private string content = "";
 		private string cantLoad;
@@ -46,7 +44,6 @@ namespace xmlbysql
 
 				setVariables();
 				commands.LoadXml(query.OuterXml);
-				node=commands.DocumentElement;
 
 				XsltArgumentList xslargs = new XsltArgumentList();
 
@@ -119,15 +116,13 @@ namespace xmlbysql
 		}
 		private void insertGlobalVariables(){
 			foreach(string k in ConfigurationSettings.AppSettings){
-				insertVariable(k, ConfigurationSettings.AppSettings[k].ToString());
+				insertVariable(k, ConfigurationSettings.AppSettings[k]);
 			}
 		}
 		private void setVariables(){
-			string serverVars = "";
 			this.Page.Session.RemoveAll();
 			foreach(string k in parameters.AllKeys){
 				this.Page.Session.Add(k, parameters[k]);
-				serverVars += k+"="+parameters[k]+";";
 			}
 		}
 		private void createVariables(){
@@ -360,13 +355,11 @@ namespace xmlbysql
 			c+="\n<command name=\""+cmd.Attributes["name"].Value+"\">";
 			try
 			{
-				string connectString = "";
-				connectString = nativeString(cmd.SelectSingleNode("connection").InnerText);
+				string connectString = nativeString(cmd.SelectSingleNode("connection").InnerText);
 
 				conn = new OdbcConnection (connectString);
 				conn.Open ();
-				int i=0;
-				for (i=0; i<stmt.Count; i++)
+				for (int i=0; i<stmt.Count; i++)
 				{	
 					try{
 						c3="";
@@ -442,13 +435,11 @@ namespace xmlbysql
 			c+="\n<command name=\""+cmd.Attributes["name"].Value+"\">";
 			try
 			{
-				string connectString = "";
-				connectString = nativeString(cmd.SelectSingleNode("connection").InnerText);
+				string connectString = nativeString(cmd.SelectSingleNode("connection").InnerText);
 
 				conn = new OleDbConnection (connectString);
 				conn.Open ();
-				int i=0;
-				for (i=0; i<stmt.Count; i++)
+				for (int i=0; i<stmt.Count; i++)
 				{	
 					try{
 						c3="";
@@ -509,7 +500,6 @@ namespace xmlbysql
 			return c;
 		}
 
-		// type 1
 		private string executeCommand_folder(XmlNode cmd){
 			string c = "";
 			string c2= "";
@@ -554,7 +544,6 @@ namespace xmlbysql
 			return c;
 		}
 
-		// type 2
 		private string executeCommand_dir(XmlNode cmd){
 			string c = "";
 			string c2= "";
@@ -597,7 +586,6 @@ namespace xmlbysql
 			return c;
 		}
 
-		// type 3
 		private string executeCommand_web(XmlNode cmd){
 			string c = "";
 			string c2= "";
@@ -657,7 +645,6 @@ namespace xmlbysql
 			return c;
 		}
 
-		// type 4
 		private string executeCommand_empty(XmlNode cmd){
 			string c = "";
 			string c2= "";
@@ -697,7 +684,6 @@ namespace xmlbysql
 		// no supported
 		private string executeCommand_unknown(XmlNode cmd){
 			string c = "";
-			XmlNodeList stmt=cmd.SelectNodes("statement");
 			c+="\n<command name=\""+cmd.Attributes["name"].Value+"\">";
 			c+="\n<error>unknown type: "+cmd.SelectSingleNode("connection").Attributes["type"].Value+"</error>";
 			c+="\n</command>";
